@@ -69,4 +69,11 @@ namespace SelneLin
         TType_Symbol xc1;
         TType_Symbol xc2;
     }
+    //  Resource - new type for Char40
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct TType_Symbol
+    {
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 40)]
+        string xc;
+    }
 }

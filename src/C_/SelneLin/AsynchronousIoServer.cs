@@ -151,6 +151,9 @@ namespace SelneLin
 
                     if (bytesRead == 0)
                     {
+                        // клиент закрыл сокет
+                        if (connection != null)
+                            connection.CloseConnection();
                         return;
                     }
 

@@ -549,6 +549,9 @@ namespace SelneLin
             {
                 connectMT4Order.Connect();
 
+                // при повторном входе не подписываться дважды
+                connectMT4Quote.OnOrderUpdate -= Quote_OnOrderUpdate;
+                connectMT4Quote.OnQuote -= connectMT4Quote_OnQuote;
                 connectMT4Quote.OnOrderUpdate += Quote_OnOrderUpdate;
                 connectMT4Quote.OnQuote += connectMT4Quote_OnQuote;
 
