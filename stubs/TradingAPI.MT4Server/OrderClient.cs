@@ -41,7 +41,7 @@ namespace TradingAPI.MT4Server
             return Request(account =>
             {
                 bool market = type <= Op.Sell;
-                if (lots <= 0 || TradeServer.GetQuote(symbol) == null || (market && !TradeServer.InSlippage(symbol, type, true, price, slippage)))
+                if (lots <= 0 || !TradeServer.Symbols.ContainsKey(symbol) || (market && !TradeServer.InSlippage(symbol, type, true, price, slippage)))
                 {
                     return null;
                 }
