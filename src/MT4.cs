@@ -8,7 +8,7 @@ namespace SelneLin
 {
     public delegate void MetaServerOrderGetArrayCallback(
         long OrderCount,
-        int PtrTRecServerOrderGet
+        IntPtr PtrTRecServerOrderGet
         );
 
     public delegate void MetaServerOrderGetCallback(

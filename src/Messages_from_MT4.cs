@@ -6,22 +6,22 @@ namespace SelneLin
     [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Unicode)]
     public struct TRecOrderGet
     {
-        private int identInfo;      //  Ident информации об ордере или открытых позиций
-        private int identOrder;     //  OrderGetTicket - Get an unique number of the order ticket
-        private TType_Symbol identSymbol; //  Структура для Char40
-        private int identOpenTime;  //  OrderGetInteger - Получить значения открытия ордера
-        private int identOrderType; //  OrderGetInteger - Получить тип ордера
-        private double identOrderLots;  //  OrderGetDouble - объём в лотах при открытии позиции
-        private double identOpenPrice;  //  OrderGetDouble - цена открытия позиции
-        private double identStopLoss;   //  OrderGetDouble - цена стоп-лосса
-        private double identTakeProfit; //  OrderGetDouble - цена тейк-профита
-        private int identCloseTime;     //  OrderGetInteger - Получить значения закрытия ордера
-        private TType_Commect identComment; //  OrderGetString - Комментарий ордера
-        private int identMagicNumber;   //  OrderGetInteger - Получить значения идентификатора MagicNumber у ордера
-        private int identExpiration;    //  Используется только для отложенных ордеров
-        private double identClosePrice;     //  OrderClosePrice		Get close price selected order.
-        private int identSpippage;      //  Разница в пунктах между ценой запроса и ценой исполнения
-        private int kod_oper;           //  Код операции
+        public int identInfo;      //  Ident информации об ордере или открытых позиций
+        public int identOrder;     //  OrderGetTicket - Get an unique number of the order ticket
+        public TType_Symbol identSymbol; //  Структура для Char40
+        public int identOpenTime;  //  OrderGetInteger - Получить значения открытия ордера
+        public int identOrderType; //  OrderGetInteger - Получить тип ордера
+        public double identOrderLots;  //  OrderGetDouble - объём в лотах при открытии позиции
+        public double identOpenPrice;  //  OrderGetDouble - цена открытия позиции
+        public double identStopLoss;   //  OrderGetDouble - цена стоп-лосса
+        public double identTakeProfit; //  OrderGetDouble - цена тейк-профита
+        public int identCloseTime;     //  OrderGetInteger - Получить значения закрытия ордера
+        public TType_Commect identComment; //  OrderGetString - Комментарий ордера
+        public int identMagicNumber;   //  OrderGetInteger - Получить значения идентификатора MagicNumber у ордера
+        public int identExpiration;    //  Используется только для отложенных ордеров
+        public double identClosePrice;     //  OrderClosePrice		Get close price selected order.
+        public int identSpippage;      //  Разница в пунктах между ценой запроса и ценой исполнения
+        public int kod_oper;           //  Код операции
     };
     //--------------------------------------------
     //  Описание формата хранения сообщения об ордере,
@@ -29,28 +29,28 @@ namespace SelneLin
     [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Unicode)]
     public struct TRecOrderSet
     {
-        private int Send_Kod_info;      //  Service message code - sent to MetaTrader.4 Manager
-        private int Send_Kod_Length;    //  Длина сообщения (Send_Kod_Packet_Length)
+        public int Send_Kod_info;      //  Service message code - sent to MetaTrader.4 Manager
+        public int Send_Kod_Length;    //  Длина сообщения (Send_Kod_Packet_Length)
         // Данные структуры (такие же как и структуре TRecOrderGet)
-        private int identOrder;     //  OrderGetTicket - Get an unique number of the order ticket
-        private TType_Symbol identSymbol; //  Структура для Char40
-        private int identOpenTime;  //  OrderGetInteger - Получить значения открытия ордера
-        private int identOrderType; //  OrderGetInteger - Получить тип ордера
-        private double identOrderLots;  //  OrderGetDouble - объём в лотах при открытии позиции
-        private double identOpenPrice;  //  OrderGetDouble - цена открытия позиции
-        private double identStopLoss;   //  OrderGetDouble - цена стоп-лосса
-        private double identTakeProfit; //  OrderGetDouble - цена тейк-профита
-        private int identCloseTime; //  OrderGetInteger - Получить значения закрытия ордера
-        private double identCommission; //  OrderGetDouble - Commission of opened order
-        private double identSwap;       //  OrderGetDouble - Swap opened order.
-        private double identProfit;     //  OrderGetDouble - Profit of opened order
-        private TType_Commect identComment;  //  OrderGetString - Комментарий ордера
-        private int identMagicNumber;   //  OrderGetInteger - Получить значения идентификатора MagicNumber у ордера
-        private int identExpiration;    //  iExpiration (для отложенных ордеров)
-        private double identClosePrice; //  OrderClosePrice		Get close price selected order.
-        private double identBalance;    //  Баланс
-        private int kod_oper;           //  Код операции
-        private int info_order;         //  Информация об ордере или открытых позиций
+        public int identOrder;     //  OrderGetTicket - Get an unique number of the order ticket
+        public TType_Symbol identSymbol; //  Структура для Char40
+        public int identOpenTime;  //  OrderGetInteger - Получить значения открытия ордера
+        public int identOrderType; //  OrderGetInteger - Получить тип ордера
+        public double identOrderLots;  //  OrderGetDouble - объём в лотах при открытии позиции
+        public double identOpenPrice;  //  OrderGetDouble - цена открытия позиции
+        public double identStopLoss;   //  OrderGetDouble - цена стоп-лосса
+        public double identTakeProfit; //  OrderGetDouble - цена тейк-профита
+        public int identCloseTime; //  OrderGetInteger - Получить значения закрытия ордера
+        public double identCommission; //  OrderGetDouble - Commission of opened order
+        public double identSwap;       //  OrderGetDouble - Swap opened order.
+        public double identProfit;     //  OrderGetDouble - Profit of opened order
+        public TType_Commect identComment;  //  OrderGetString - Комментарий ордера
+        public int identMagicNumber;   //  OrderGetInteger - Получить значения идентификатора MagicNumber у ордера
+        public int identExpiration;    //  iExpiration (для отложенных ордеров)
+        public double identClosePrice; //  OrderClosePrice		Get close price selected order.
+        public double identBalance;    //  Баланс
+        public int kod_oper;           //  Код операции
+        public int info_order;         //  Информация об ордере или открытых позиций
     };
     //------------------------------------------------
     [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Unicode)]
@@ -66,14 +66,14 @@ namespace SelneLin
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct TType_Commect
     {
-        TType_Symbol xc1;
-        TType_Symbol xc2;
+        public TType_Symbol xc1;
+        public TType_Symbol xc2;
     }
     //  Resource - new type for Char40
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct TType_Symbol
     {
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 40)]
-        string xc;
+        public string xc;
     }
 }

@@ -101,8 +101,11 @@ namespace SelneLin.Tests
         [Fact]
         public void LogInSendsAccountSymbolsAndConnectTrue_WrongPasswordSends99()
         {
-            using (Terminal terminal = Login(1, "1002", "demo1002"))
+            // сообщение входа пришло в двух чтениях
+            using (Terminal terminal = new Terminal(Port, "100@@localhost:443@@demo10"))
             {
+                Thread.Sleep(300);
+                terminal.Send("02@@1002@@1%%");
                 List<string> messages = terminal.ReadUntil("98");
                 Assert.StartsWith("94@@5000@@", messages[0]);
                 Assert.Equal(new[] { "EURUSD", "GBPUSD", "USDJPY" }, messages.Where(x => x.StartsWith("97@@")).Select(x => x.Split('@')[2]));
@@ -137,8 +140,8 @@ namespace SelneLin.Tests
             using (Terminal terminal = Login(4))
             {
                 terminal.ReadUntil("98");
-                string[] open = terminal.Trade("0@@0@@EURUSD@@@@0@@0.1@@0@@0@@0@@test@@7@@0@@3");
-                Assert.Equal(new[] { "200", "1001", "0" }, open.Take(3));
+                string[] open = terminal.Trade("0@@0@@EURUSD@@@@0@@0.1@@0@@0@@0@@тест@@7@@0@@3");
+                Assert.Equal(new[] { "200", "1001", "0", "тест" }, new[] { open[0], open[1], open[2], open[14] });
                 ticket = open[3];
                 string[] modify = terminal.Trade("2@@" + ticket + "@@EURUSD@@@@0@@0.1@@0@@1.05@@0@@test@@7@@0@@3");
                 Assert.Equal(new[] { "2", ticket, "1.05" }, new[] { modify[2], modify[3], modify[9] });
@@ -186,12 +189,19 @@ namespace SelneLin.Tests
         }
 
         [Fact]
-        public void HeartbeatIsAnswered()
+        public void HeartbeatIsAnswered_SplitAndJoinedMessagesToo()
         {
             using (Terminal terminal = Login(7))
             {
                 terminal.ReadUntil("98");
                 terminal.Send("154%%");
+                Assert.Equal("154@@", terminal.Read());
+
+                // сообщение в двух чтениях, затем два в одном
+                terminal.Send("15");
+                Thread.Sleep(300);
+                terminal.Send("4%%154%%");
+                Assert.Equal("154@@", terminal.Read());
                 Assert.Equal("154@@", terminal.Read());
             }
         }

@@ -85,6 +85,12 @@ namespace SelneLin
                 // По отдачи AsyncState параметр, мы получаем серверный сокет 
                 Socket listener = (Socket)result.AsyncState;
 
+                // ### 3 step  снова ожидаем подключения (до EndAccept, чтобы сбой приема его не отменил)
+
+                ServerSocket.BeginAccept(
+                    new AsyncCallback(AcceptCallback),
+                                       result.AsyncState);
+
                 //### 1 step завершили прием 
                 conn.SocketConnect = listener.EndAccept(result);
 
@@ -96,13 +102,6 @@ namespace SelneLin
 
                 //### 2 step начали извлечения данных
                 conn.SocketConnect.BeginReceive(conn.Buffer, 0, conn.Buffer.Length, SocketFlags.None, new AsyncCallback(ReceiveCallback), conn);
-
-                // ### 3 step  снова ожидаем подключения
-
-                ServerSocket.BeginAccept(
-                    new AsyncCallback(AcceptCallback),
-                                       result.AsyncState);
-
 
                 CommonMig.AddLogString( "Connect socket ");
 
@@ -157,9 +156,15 @@ namespace SelneLin
                         return;
                     }
 
-                    for (int i = 0; i < bytesRead; i++)
+                    char[] chars = new char[bytesRead];
+                    int charsRead = CallBackConnect.Decoder.GetChars(CallBackConnect.Buffer, 0, bytesRead, chars, 0);
+                    CallBackConnect.stringReceved += new string(chars, 0, charsRead);
+
+                    // первое сообщение сокета пришло не целиком: соединения еще нет, ждем остаток здесь
+                    if ((connection == null) && !CallBackConnect.stringReceved.Contains("%%"))
                     {
-                        CallBackConnect.stringReceved += Convert.ToChar(CallBackConnect.Buffer[i]).ToString();
+                        CallBackConnect.SocketConnect.BeginReceive(CallBackConnect.Buffer, 0, CallBackConnect.Buffer.Length, SocketFlags.None, new AsyncCallback(ReceiveCallback), CallBackConnect);
+                        return;
                     }
 
                     // запрос на соединение содержит пароль, его не пишем в лог
@@ -168,11 +173,14 @@ namespace SelneLin
                         CommonMig.AddLogString(CallBackConnect.stringReceved.Replace("@@", " "));
                     }
 
-                    // вытащить список команд
+                    // вытащить список команд каждого целого сообщения
+                    while (CallBackConnect.stringReceved.Contains("%%"))
+                    {
                     List<string> ListData = new List<string>();
+                    int lenMessage = CallBackConnect.stringReceved.IndexOf("%%") + 2;
 
                     int pos;
-                    for (pos = 0; pos < bytesRead; pos++)
+                    for (pos = 0; pos < lenMessage; pos++)
                     {
                         if ((CallBackConnect.stringReceved[pos] == '%') && (CallBackConnect.stringReceved[pos + 1] == '%'))
                         {
@@ -181,7 +189,7 @@ namespace SelneLin
 
                         string atr = "";
 
-                        while ((pos + 2 < bytesRead) && ((CallBackConnect.stringReceved[pos + 1] != '@') || (CallBackConnect.stringReceved[pos] != '@')) 
+                        while ((pos + 2 < lenMessage) && ((CallBackConnect.stringReceved[pos + 1] != '@') || (CallBackConnect.stringReceved[pos] != '@')) 
                             &&
                             ((CallBackConnect.stringReceved[pos + 1] != '%') || (CallBackConnect.stringReceved[pos] != '%')))
                         {
@@ -194,10 +202,10 @@ namespace SelneLin
                     }
 
                     // все ок
-                    CallBackConnect.stringReceved = CallBackConnect.stringReceved.Remove(0, pos);
+                    CallBackConnect.stringReceved = CallBackConnect.stringReceved.Remove(0, lenMessage);
                     if (ListData.Count == 0)
                     {
-                        return;
+                        continue;
                     }
 
                     // Select kod operation
@@ -351,6 +359,12 @@ namespace SelneLin
                                 }
                                 break;
                     }
+                    }
+                }
+                catch (Exception e5)
+                {
+                    // неверное сообщение или сбой отправки ордера: пишем в лог, сервер продолжает работу
+                    CommonMig.AddLogString("Exception ReceiveCallback (5) " + e5.Message.ToString());
                 }
                 finally
                 {
@@ -377,7 +391,8 @@ namespace SelneLin
         {
             CommonMig.AddLogString("CloseSocket ");
 
-            var_Socket.SocketConnect.Close();
+            if (var_Socket.SocketConnect != null)
+                var_Socket.SocketConnect.Close();
             CommonMig.ListSocket.Remove(var_Socket);
         }
 

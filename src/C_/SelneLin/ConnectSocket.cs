@@ -1,4 +1,5 @@
 using System.Net.Sockets;
+using System.Text;
 
 namespace SelneLin
 {
@@ -9,6 +10,8 @@ namespace SelneLin
         public byte[] Buffer = new byte[8192];
         // принятые, еще не разобранные данные
         public string stringReceved = "";
+        // байты UTF-8, символ может прийти в двух чтениях
+        public Decoder Decoder = Encoding.UTF8.GetDecoder();
         public ConnectionInfo ConnectMT4;
     }
 }

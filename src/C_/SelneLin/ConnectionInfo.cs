@@ -210,7 +210,9 @@ namespace SelneLin
                 int count_send;
                 count_send = 0;
 
-                string copy_str = sendStr;
+                // отправляем байты UTF-8, счет отправленного - в байтах
+                bytes = Encoding.UTF8.GetBytes(sendStr);
+                int pos_send = 0;
 
                 int count_step;
 
@@ -222,15 +224,13 @@ namespace SelneLin
                     {
                         count_step++;
 
-                        bytes = Encoding.UTF8.GetBytes(copy_str);
-
                         // отправляем в сокет
                         try
                         {
                             count_send = 0;
                             if (SendSocket.Poll(1000, SelectMode.SelectWrite))
                             {
-                                count_send = SendSocket.Send(bytes);
+                                count_send = SendSocket.Send(bytes, pos_send, bytes.Length - pos_send, SocketFlags.None);
                             }
                         }
                         catch (Exception ed) // When a call has timed-out - или ошибка связи
@@ -241,14 +241,14 @@ namespace SelneLin
                             return false;
                         }
 
-                        if (count_send < bytes.Length)
+                        if (count_send < bytes.Length - pos_send)
                         {
                             Thread.Sleep(1);
                         }
 
-                        copy_str = copy_str.Remove(0, count_send);
+                        pos_send += count_send;
 
-                    } while ((copy_str != "") && (SendSocket != null) && (SendSocket.Connected) && (count_step <= 1000));
+                    } while ((pos_send < bytes.Length) && (SendSocket != null) && (SendSocket.Connected) && (count_step <= 1000));
 
 
                     if (count_step > 1000)
