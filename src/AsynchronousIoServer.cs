@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using TradingAPI.MT4Server;
 using System.Globalization;
-using SelneLin;
 
 
 
@@ -49,7 +48,7 @@ namespace SelneLin
             }
             catch (Exception ee)
             {
-                CommonMig.AddLogString("Error open Bind socket (6) " + ee.Message.ToString());
+                CommonMig.AddLogString("Error open Bind socket (6) " + ee.Message);
                 return;
             }
         }
@@ -68,7 +67,7 @@ namespace SelneLin
             }
             catch (Exception ef)
             {
-                CommonMig.AddLogString("Error open BeginAccept socket (7) " + ef.Message.ToString());
+                CommonMig.AddLogString("Error open BeginAccept socket (7) " + ef.Message);
                 return;
             }
 
@@ -145,7 +144,7 @@ namespace SelneLin
                     }
                     catch (Exception ed)
                     {
-                        CommonMig.AddLogString("connection.SocketConnect.EndReceive (3) " + ed.Message.ToString());
+                        CommonMig.AddLogString("connection.SocketConnect.EndReceive (3) " + ed.Message);
                     }
 
                     if (bytesRead == 0)
@@ -254,7 +253,7 @@ namespace SelneLin
                             }
                             catch (Exception e3)
                             {
-                                connection.AddLogStringConnect("connectMT4Quote.Connect (4) " + e3.Message.ToString());
+                                connection.AddLogStringConnect("connectMT4Quote.Connect (4) " + e3.Message);
                             }
 
 
@@ -284,7 +283,7 @@ namespace SelneLin
 
                                 tmp_order.orderMig.Ticket = Convert.ToInt32(ListData[2]);
                                 tmp_order.orderMig.Symbol = ListData[3];
-                                tmp_order.orderMig.Type = (Op)(Convert.ToInt32(ListData[5]));
+                                tmp_order.orderMig.Type = (Op)Convert.ToInt32(ListData[5]);
                                 tmp_order.orderMig.Lots = Convert.ToDouble(ListData[6], CultureInfo.InvariantCulture);
                                 tmp_order.orderMig.OpenPrice = Convert.ToDouble(ListData[7], CultureInfo.InvariantCulture);
                                 tmp_order.orderMig.StopLoss = Convert.ToDouble(ListData[8], CultureInfo.InvariantCulture);
@@ -364,7 +363,7 @@ namespace SelneLin
                 catch (Exception e5)
                 {
                     // неверное сообщение или сбой отправки ордера: пишем в лог, сервер продолжает работу
-                    CommonMig.AddLogString("Exception ReceiveCallback (5) " + e5.Message.ToString());
+                    CommonMig.AddLogString("Exception ReceiveCallback (5) " + e5.Message);
                 }
                 finally
                 {

@@ -260,7 +260,7 @@ namespace SelneLin
                 }
                 catch (Exception ec)
                 {
-                    string mes = "Send error (7) " + ec.Message.ToString();
+                    string mes = "Send error (7) " + ec.Message;
                     AddLogStringConnect(mes);
                     return false;
                 }
@@ -563,10 +563,10 @@ namespace SelneLin
                 s += Convert.ToString(connectMT4Quote.AccountFreeMargin, CultureInfo.InvariantCulture) + "@@";
                 s += Convert.ToString(connectMT4Quote.AccountLeverage, CultureInfo.InvariantCulture) + "@@";
                 s += Convert.ToString(connectMT4Quote.AccountMargin, CultureInfo.InvariantCulture) + "@@";
-                s += Convert.ToString(connectMT4Quote.AccountName) + "@@";
+                s += connectMT4Quote.AccountName + "@@";
                 s += Convert.ToString(connectMT4Quote.AccountProfit, CultureInfo.InvariantCulture) + "@@";
 
-                s += Convert.ToString(connectMT4Quote.Account.currency) + "@@";
+                s += connectMT4Quote.Account.currency + "@@";
                 s += Convert.ToString(connectMT4Quote.Account.margin_call, CultureInfo.InvariantCulture) + "@@";
                 s += Convert.ToString(connectMT4Quote.Account.margin_stopout, CultureInfo.InvariantCulture) + "@@";
 
@@ -658,7 +658,7 @@ namespace SelneLin
             }
             catch (Exception en)
             {
-                string mes = "Connect error (5) " + en.Message.ToString();
+                string mes = "Connect error (5) " + en.Message;
                 AddLogStringConnect(mes);
 
                 SetSendAnse(mes, 99);
