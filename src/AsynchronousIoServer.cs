@@ -31,7 +31,7 @@ namespace SelneLin
             // слушаем на всех интерфейсах
             IPHostEntry hostEntry = Dns.GetHostEntry(Dns.GetHostName());
             
-            IPAddress iPHostAddress = IPAddress.Parse( "0.0.0.0");
+            IPAddress iPHostAddress = IPAddress.Any;
 
             IPEndPoint endPoint = new IPEndPoint(iPHostAddress, _port);
 
