@@ -311,8 +311,6 @@ namespace SelneLin
                                 connection.ListSendOrder.Add(tmp_order);
                                 tmp_order.TimeMove = DateTime.Now;
 
-                                int cod_r = 0;
-
                                 try
                                 {
                                     switch (tmp_order.Action)
@@ -326,12 +324,12 @@ namespace SelneLin
                                             
                                             tmp_order.orderMig.OpenPrice = connection.GetPriceOpen(tmp_order);
 
-                                            cod_r = connection.connectMT4Order.OrderSendAsync(tmp_order.orderMig.Symbol, tmp_order.orderMig.Type, tmp_order.orderMig.Lots, tmp_order.orderMig.OpenPrice, tmp_order.slippage,
+                                            connection.connectMT4Order.OrderSendAsync(tmp_order.orderMig.Symbol, tmp_order.orderMig.Type, tmp_order.orderMig.Lots, tmp_order.orderMig.OpenPrice, tmp_order.slippage,
                                             tmp_order.orderMig.StopLoss, tmp_order.orderMig.TakeProfit, tmp_order.orderMig.Comment, tmp_order.orderMig.MagicNumber, DateTime.MinValue);
                                             break;
                                         case UpdateAction.PendingClose: // удаление ордера
                                             {
-                                                cod_r = connection.connectMT4Order.OrderDeleteAsync(tmp_order.orderMig.Ticket, tmp_order.orderMig.Type, tmp_order.orderMig.Symbol, tmp_order.orderMig.Lots, tmp_order.orderMig.OpenPrice);
+                                                connection.connectMT4Order.OrderDeleteAsync(tmp_order.orderMig.Ticket, tmp_order.orderMig.Type, tmp_order.orderMig.Symbol, tmp_order.orderMig.Lots, tmp_order.orderMig.OpenPrice);
                                                 break;
                                             }
                                         case UpdateAction.PositionClose:
@@ -342,12 +340,12 @@ namespace SelneLin
                                             
                                             tmp_order.orderMig.ClosePrice = connection.GetPriceClose(tmp_order);
                                             
-                                            cod_r = connection.connectMT4Order.OrderCloseAsync(tmp_order.orderMig.Symbol, tmp_order.orderMig.Ticket, tmp_order.orderMig.Lots, tmp_order.orderMig.ClosePrice, tmp_order.slippage);
+                                            connection.connectMT4Order.OrderCloseAsync(tmp_order.orderMig.Symbol, tmp_order.orderMig.Ticket, tmp_order.orderMig.Lots, tmp_order.orderMig.ClosePrice, tmp_order.slippage);
 
                                              break;
                                         case UpdateAction.PositionModify:
                                         case UpdateAction.PendingModify:
-                                            cod_r = connection.connectMT4Order.OrderModifyAsync(tmp_order.orderMig.Type, tmp_order.orderMig.Ticket, tmp_order.orderMig.OpenPrice, tmp_order.orderMig.StopLoss, tmp_order.orderMig.TakeProfit, DateTime.MinValue);
+                                            connection.connectMT4Order.OrderModifyAsync(tmp_order.orderMig.Type, tmp_order.orderMig.Ticket, tmp_order.orderMig.OpenPrice, tmp_order.orderMig.StopLoss, tmp_order.orderMig.TakeProfit, DateTime.MinValue);
                                             break;
                                     }
                                 }

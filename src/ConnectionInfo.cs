@@ -625,28 +625,16 @@ namespace SelneLin
                 // открытые ордера
                 Order[] orders = connectMT4Quote.GetOpenedOrders();
 
-                string tmp = "";
-                Order var_order = null;
-
                 for (i = 0; i < orders.Length; i++)
                 {
-                    var_order = orders[i];
-                    tmp = GetTextOrderSmall(var_order);
-
-                    SetSendAnse(tmp, 95);
+                    SetSendAnse(GetTextOrderSmall(orders[i]), 95);
                 }
 
 
                 // закрытые ордера
-                string tmp1 = "";
-                Order var_order1 = null;
-
                 for (i = 0; i < connectMT4Quote.ClosedOrders.Length; i++)
                 {
-                    var_order1 = connectMT4Quote.ClosedOrders[i];
-                    tmp1 = GetTextOrderSmall(var_order1);
-
-                    SetSendAnse(tmp1, 96);
+                    SetSendAnse(GetTextOrderSmall(connectMT4Quote.ClosedOrders[i]), 96);
                 }
 
 
