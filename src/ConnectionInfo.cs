@@ -494,19 +494,19 @@ namespace SelneLin
 
             if (!connectMT4Quote.Connected)
             {
-                string ee11 = "";
+                string mes = "";
                 if ((args != null) && (args.Exception != null))
                 {
-                    ee11 = args.Exception.Message;
+                    mes = args.Exception.Message;
                 }
                 else
                 {
-                    ee11 = "Connect error ";
+                    mes = "Connect error ";
                 }
 
-                AddLogStringConnect(ee11);
+                AddLogStringConnect(mes);
 
-                SetSendAnse(ee11, 99);
+                SetSendAnse(mes, 99);
 
                 return;
             }
