@@ -425,57 +425,51 @@ namespace SelneLin
         public void Quote_OnOrderUpdate(object sender, OrderUpdateEventArgs update)
         {
 
-            try
+            AddLogStringConnect("ListSendClass.Add   " + update.Action.ToString() + " " + update.Order.ToString());
+
+            SetSendAnse(GetTextOrder(sender, update), 200);
+
+            switch (update.Action)
             {
-                AddLogStringConnect("ListSendClass.Add   " + update.Action.ToString() + " " + update.Order.ToString());
+                case UpdateAction.PositionOpen:
+                case UpdateAction.PendingOpen:
+                    SendOrder o = ListSendOrder.Find((x) =>
+                        (x.orderMig.Symbol == update.Order.Symbol) &&
+                        (x.orderMig.Lots == update.Order.Lots) &&
+                        (x.orderMig.Ticket == 0) &&
+                        (x.orderMig.Type == update.Order.Type));
+                    if (o != null)
+                    {
+                        ListSendOrder.Remove(o);
+                    }
+                    break;
 
-                SetSendAnse(GetTextOrder(sender, update), 200);
+                case UpdateAction.PositionModify:
+                    SendOrder o1 = ListSendOrder.Find((x) =>
+                        (x.orderMig.Ticket == update.Order.Ticket) &&
+                        (x.Action == update.Action) &&
+                        (x.orderMig.StopLoss == update.Order.StopLoss) &&
+                        (x.orderMig.TakeProfit == update.Order.TakeProfit));
+                    if (o1 != null)
+                    {
+                        ListSendOrder.Remove(o1);
+                    }
+                    break;
 
-                switch (update.Action)
-                {
-                    case UpdateAction.PositionOpen:
-                    case UpdateAction.PendingOpen:
-                        SendOrder o = ListSendOrder.Find((x) =>
-                            (x.orderMig.Symbol == update.Order.Symbol) &&
-                            (x.orderMig.Lots == update.Order.Lots) &&
-                            (x.orderMig.Ticket == 0) &&
-                            (x.orderMig.Type == update.Order.Type));
-                        if (o != null)
-                        {
-                            ListSendOrder.Remove(o);
-                        }
-                        break;
-
-                    case UpdateAction.PositionModify:
-                        SendOrder o1 = ListSendOrder.Find((x) =>
-                            (x.orderMig.Ticket == update.Order.Ticket) &&
-                            (x.Action == update.Action) &&
-                            (x.orderMig.StopLoss == update.Order.StopLoss) &&
-                            (x.orderMig.TakeProfit == update.Order.TakeProfit));
-                        if (o1 != null)
-                        {
-                            ListSendOrder.Remove(o1);
-                        }
-                        break;
-
-                    case UpdateAction.PositionClose:
-                    case UpdateAction.PendingClose:
-                    case UpdateAction.PendingModify:
-                    case UpdateAction.PendingFill:
-                        SendOrder o2 = ListSendOrder.Find((x) =>
-                            (x.orderMig.Ticket == update.Order.Ticket) &&
-                            (x.Action == update.Action) &&
-                            (x.orderMig.StopLoss == update.Order.StopLoss) &&
-                            (x.orderMig.TakeProfit == update.Order.TakeProfit));
-                        if (o2 != null)
-                        {
-                            ListSendOrder.Remove(o2);
-                        }
-                        break;
-                }
-            }
-            finally
-            {
+                case UpdateAction.PositionClose:
+                case UpdateAction.PendingClose:
+                case UpdateAction.PendingModify:
+                case UpdateAction.PendingFill:
+                    SendOrder o2 = ListSendOrder.Find((x) =>
+                        (x.orderMig.Ticket == update.Order.Ticket) &&
+                        (x.Action == update.Action) &&
+                        (x.orderMig.StopLoss == update.Order.StopLoss) &&
+                        (x.orderMig.TakeProfit == update.Order.TakeProfit));
+                    if (o2 != null)
+                    {
+                        ListSendOrder.Remove(o2);
+                    }
+                    break;
             }
 
         }
