@@ -84,13 +84,13 @@ namespace SelneLin
                 // По отдачи AsyncState параметр, мы получаем серверный сокет 
                 Socket listener = (Socket)result.AsyncState;
 
-                // ### 3 step  снова ожидаем подключения (до EndAccept, чтобы сбой приема его не отменил)
+                // снова ожидаем подключения (до EndAccept, чтобы сбой приема его не отменил)
 
                 ServerSocket.BeginAccept(
                     new AsyncCallback(AcceptCallback),
                                        result.AsyncState);
 
-                //### 1 step завершили прием 
+                // завершили прием
                 conn.SocketConnect = listener.EndAccept(result);
 
                 // Добавляем подключенный сокет  к коллекции чтобы группу  управлять ими позже
@@ -99,7 +99,7 @@ namespace SelneLin
                     CommonMig.ListSocket.Add(conn);
                 }
 
-                //### 2 step начали извлечения данных
+                // начали извлечения данных
                 conn.SocketConnect.BeginReceive(conn.Buffer, 0, conn.Buffer.Length, SocketFlags.None, new AsyncCallback(ReceiveCallback), conn);
 
                 CommonMig.AddLogString( "Connect socket ");
